@@ -1,0 +1,6 @@
+namespace SelveVik.Classes
+{
+    public class MySecurity
+    {
+    }
+}
