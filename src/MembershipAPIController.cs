@@ -360,8 +360,8 @@ namespace SelveVik.Controllers
                 MySecurity sc = new MySecurity();
                 FTPClass21 ftp = new FTPClass21();
                 string _tahun = _stringMember.Split('|')[1].Split('-')[2];
-                string _bulan = _stringMember.Split('|')[1].Split('-')[1];
-                string _tanggal = _stringMember.Split('|')[1].Split('-')[0];
+                string _bulan = _stringMember.Split('|')[1].Split('-')[0];
+                string _tanggal = _stringMember.Split('|')[1].Split('-')[1];
                 string _kdcus = _stringMember.Split('|')[0];
                 string _kdholding = _stringMember.Split('|')[2];
 
@@ -549,8 +549,8 @@ END
                 FTPClass21 ftp = new FTPClass21();
                 byte[] file = Convert.FromBase64String(mdl.file_base64);
                 string _tahun = _stringMember.Split('|')[1].Split('-')[2];
-                string _bulan = _stringMember.Split('|')[1].Split('-')[1];
-                string _tanggal = _stringMember.Split('|')[1].Split('-')[0];
+                string _bulan = _stringMember.Split('|')[1].Split('-')[0];
+                string _tanggal = _stringMember.Split('|')[1].Split('-')[1];
                 string _kdcus = _stringMember.Split('|')[0];
                 string _kdholding = _stringMember.Split('|')[2];
                 MemoryStream stream = new MemoryStream(file);
@@ -695,8 +695,8 @@ END
                 FTPClass21 ftp = new FTPClass21();
 
                 string _tahun = _stringMember.Split('|')[1].Split('-')[2];
-                string _bulan = _stringMember.Split('|')[1].Split('-')[1];
-                string _tanggal = _stringMember.Split('|')[1].Split('-')[0];
+                string _bulan = _stringMember.Split('|')[1].Split('-')[0];
+                string _tanggal = _stringMember.Split('|')[1].Split('-')[1];
                 string _kdcus = _stringMember.Split('|')[0];
                 string _kdholding = _stringMember.Split('|')[2];
 
@@ -889,6 +889,7 @@ END ", _dbparams, commandType: CommandType.Text));
                     StatusPara _errSatus = new StatusPara();
                     _errSatus.errornumber = 999;
                     _errSatus.messagestring = "You Are Not Authorize!";
+                    _err.Status = _errSatus;
                     return _err;
                 }
                 _dbparams = new DynamicParameters();
@@ -898,8 +899,8 @@ END ", _dbparams, commandType: CommandType.Text));
                 MySecurity sc = new MySecurity();
                 FTPClass21 ftp = new FTPClass21();
                 string _tahun = _stringMember.Split('|')[1].Split('-')[2];
-                string _bulan = _stringMember.Split('|')[1].Split('-')[1];
-                string _tanggal = _stringMember.Split('|')[1].Split('-')[0];
+                string _bulan = _stringMember.Split('|')[1].Split('-')[0];
+                string _tanggal = _stringMember.Split('|')[1].Split('-')[1];
                 string _kdcus = _stringMember.Split('|')[0];
                 string _kdholding = _stringMember.Split('|')[2];
                 byte[] base64 = ftp.DownloadFile(mdl.member_no + ".jpeg", "LocalUser/nornero/" + _kdholding + "/" + _kdcus + "/" + _tahun + "/" + _bulan + "/" + _tanggal);
@@ -907,6 +908,7 @@ END ", _dbparams, commandType: CommandType.Text));
                 StatusPara _status = new StatusPara();
                 _status.errornumber = 0;
                 _status.messagestring = "Sukses";
+                _result.Status = _status;
                 _result.file_base64 = Convert.ToBase64String(base64);
                 return _result;
 
@@ -917,6 +919,7 @@ END ", _dbparams, commandType: CommandType.Text));
                 StatusPara _errSatus = new StatusPara();
                 _errSatus.errornumber = 999;
                 _errSatus.messagestring = e.Message;
+                _err.Status = _errSatus;
                 return _err;
             }
         }
