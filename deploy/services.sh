@@ -12,4 +12,4 @@ ftp=/tmp/nornero-ftp
 mkdir -p $ftp/LocalUser/nornero /tmp/nornero-ftp-chroot
 chmod 555 $ftp
 chown ftp:ftp $ftp/LocalUser/nornero
-pgrep -x vsftpd >/dev/null || vsftpd "$here/vsftpd.conf" -oanon_root=$ftp -osecure_chroot_dir=/tmp/nornero-ftp-chroot
+(echo >/dev/tcp/127.0.0.1/2121) 2>/dev/null || vsftpd "$here/vsftpd.conf" -oanon_root=$ftp -osecure_chroot_dir=/tmp/nornero-ftp-chroot
