@@ -20,18 +20,23 @@ namespace SelveVik.Classes
             return request;
         }
 
-        // false when the server answers 550 (no such file)
-        public bool CheckFileIsFound(string fileName, string folder)
+        // false when the server refuses the request, as it does with 550 for a missing file or folder
+        private bool Answers(string path, string method)
         {
             try
             {
-                using (Request(folder + "/" + fileName, WebRequestMethods.Ftp.GetFileSize).GetResponse()) { }
+                using (Request(path, method).GetResponse()) { }
                 return true;
             }
             catch (WebException)
             {
                 return false;
             }
+        }
+
+        public bool CheckFileIsFound(string fileName, string folder)
+        {
+            return Answers(folder + "/" + fileName, WebRequestMethods.Ftp.GetFileSize);
         }
 
         // null when the file is missing
@@ -54,15 +59,7 @@ namespace SelveVik.Classes
 
         public bool DoesFtpDirectoryExist(string path)
         {
-            try
-            {
-                using (Request(path + "/", WebRequestMethods.Ftp.ListDirectory).GetResponse()) { }
-                return true;
-            }
-            catch (WebException)
-            {
-                return false;
-            }
+            return Answers(path + "/", WebRequestMethods.Ftp.ListDirectory);
         }
 
         public void CreateFolder(string path)
