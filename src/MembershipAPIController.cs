@@ -211,12 +211,12 @@ namespace SelveVik.Controllers
                 _dbparams.Add("@no_kartu", mdl.no_kartu == null ? "" : mdl.no_kartu);
                 _dbparams.Add("@provider_code", _provider_code == null ? "" : _provider_code);
                 ProcedureResult _eligibility = await Task.FromResult(_dbNornero.Get<ProcedureResult>(@"SP20_CHECKELIGIBILITY", _dbparams, commandType: CommandType.StoredProcedure));
-                if (_eligibility == null)
+                if (_eligibility == null || _eligibility.errornumber > 0)
                 {
                     MembershipByMemberNoViewResult _err = new MembershipByMemberNoViewResult();
                     StatusPara _errSatus = new StatusPara();
                     _errSatus.errornumber = 999;
-                    _errSatus.messagestring = _eligibility.messagestring;
+                    _errSatus.messagestring = _eligibility == null ? "Peserta tidak eligible !" : _eligibility.messagestring;
                     _err.Status = _errSatus;
                     return _err;
                 }

@@ -39,7 +39,7 @@ namespace SelveVik.Tests
  VALUES ('M1','E1','K1','KTP1','Budi','C1',1,'1990-06-01','M','2026-03-05'),
  ('M2','E2','K2','KTP2','Sari','C1',2,'1992-01-01','F','2026-03-05'),
  ('M3','E3','K3','KTP3','Adi','C2',3,'2015-01-01','M','2026-03-05')
- INSERT INTO tbl_membership_plan_dtl (member_no,kd_plan_dtl,is_suspend) VALUES ('M1','PD1',0)", null, CommandType.Text);
+ INSERT INTO tbl_membership_plan_dtl (member_no,kd_plan_dtl,is_suspend) VALUES ('M1','PD1',0),('M2','PD1',0),('M3','PD1',0)", null, CommandType.Text);
         }
 
         private static HttpClient CreateClient(string user, string password)
@@ -258,9 +258,9 @@ namespace SelveVik.Tests
         }
 
         [Fact]
-        public void Eligible_refuses_unknown_cards_untaxed_customers_and_open_fingers()
+        public void Eligible_refuses_ineligible_cards_untaxed_customers_and_open_fingers()
         {
-            Assert.Equal("Peserta tidak ditemukan !", Eligible("K9").Status.messagestring);
+            Assert.Equal("Peserta tidak eligible di provider ini", Eligible("K9").Status.messagestring);
             Assert.Equal(CommonManager.ErrEligibleTax(), Eligible("K3").Status.messagestring);
             Assert.Equal("Status Biometric/Finger dan Photo Belum Complete!", Eligible("K2").Status.messagestring);
         }

@@ -128,7 +128,7 @@ BEGIN
  END
 END
 GO
--- whether the card has a plan, not suspended, that the provider covers
+-- whether the card (or the KTP number, as Eligible sends it with flag 0) has a plan, not suspended, that the provider covers
 CREATE PROCEDURE SP20_CHECKELIGIBILITY
  @no_kartu varchar(30), @provider_code varchar(20)
 AS
@@ -137,7 +137,7 @@ BEGIN
   INNER JOIN tbl_membership_plan_dtl b ON a.member_no=b.member_no
   INNER JOIN tbl_paket_plan c ON b.kd_plan_dtl=c.kd_plan_dtl
   INNER JOIN tbl_provider_coverage d ON c.kd_plan=d.kd_plan
-  WHERE a.no_kartu=@no_kartu AND b.is_suspend=0 AND d.provider_code=@provider_code)
+  WHERE (a.no_kartu=@no_kartu OR a.no_ktp=@no_kartu) AND b.is_suspend=0 AND d.provider_code=@provider_code)
  BEGIN
   SELECT 0 errornumber,'Eligible' messagestring
  END
