@@ -258,6 +258,7 @@ namespace SelveVik.Controllers
                 ProcedureResult _result = await Task.FromResult(_dbNornero.Get<ProcedureResult>(@" BEGIN " +
                     @"  UPDATE tbl_claim SET st_claim=301,modby=@user_no,moddate=getdate() " +
                     "   WHERE claim_no=@claim_no and st_claim=100 AND provider_code=@provider_code and type_claim='F' "+
+                    " IF @@ROWCOUNT=0 SELECT 999 errornumber,'Data Not Found' messagestring ELSE " +
                     " SELECT 0 errornumber,'Success' messagestring " +
                     @" END ", _dbparams, CommandType.Text));
 

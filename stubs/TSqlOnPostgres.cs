@@ -104,6 +104,7 @@ namespace Stubs.TSqlOnPostgres
         {
             @"\bconvert\s*\(\s*n?varchar\s*,\s*(.+?)\s*,\s*110\s*\)", "to_char($1,'MM-DD-YYYY')",
             @"\bgetdate\s*\(\s*\)", "localtimestamp",
+            @"@@rowcount\b", "@rowcount",
             @"\bisnull\s*\(", "coalesce(",
             @"\bdatediff\s*\(\s*year\s*,", "datediff_year(",
             @"\bcross\s+apply\b", "CROSS JOIN LATERAL",
@@ -212,7 +213,11 @@ namespace Stubs.TSqlOnPostgres
                 using (NpgsqlCommand command = Command(text))
                 using (NpgsqlDataReader reader = command.ExecuteReader())
                 {
-                    if (reader.FieldCount == 0) Rows += Math.Max(reader.RecordsAffected, 0);
+                    if (reader.FieldCount == 0)
+                    {
+                        _values["rowcount"] = Math.Max(reader.RecordsAffected, 0);  // @@ROWCOUNT after INSERT, UPDATE or DELETE
+                        Rows += (int)_values["rowcount"];
+                    }
                     else if (Result == null) Result = Load(reader);
                 }
             }

@@ -126,6 +126,7 @@ namespace SelveVik.Tests
             ProcedureResult result = Post<ProcedureResult>("Claim/Void", new { claim_no = claim, provider_code = "P1" });
             Assert.Equal(0, result.errornumber);
             Assert.Empty(History(claim));
+            Assert.Equal("Data Not Found", Post<ProcedureResult>("Claim/Void", new { claim_no = claim, provider_code = "P1" }).messagestring);
         }
 
         [Fact]
