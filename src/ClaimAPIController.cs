@@ -205,7 +205,7 @@ namespace SelveVik.Controllers
                     @" INNER JOIN tbl_customer c ON a.kd_cus=c.kd_cus " +
                     @" INNER JOIN tbl_customer_holding d ON c.kd_holding=d.kd_holding " +
                     @" INNER JOIN tbl_plan e ON a.kd_plan=e.kd_plan " +
-                    @" WHERE CAST(a.indate as Date)=@indate AND a.st_claim=100 "  +
+                    @" WHERE CAST(a.indate as Date)=@indate "  +
                     @" AND a.provider_code=@provider_code AND a."+_column+ " LIKE @value " +
                     @" AND st_claim IN (100,200) END ", _dbparams, CommandType.Text));
                  

@@ -1,3 +1,4 @@
+using Dapper;
 using Newtonsoft.Json.Linq;
 using SelveVik.Classes;
 using SelveVik.Context;
@@ -117,6 +118,10 @@ namespace SelveVik.Tests
             Assert.Equal("Budi", row.member_name);
             Assert.Equal("Holding Satu", row.nm_holding);
             Assert.Equal(100, row.st_claim);
+            var closed = new DynamicParameters();
+            closed.Add("@claim_no", Admit().Data.claim_no);
+            Db.Execute("UPDATE tbl_claim SET st_claim=200 WHERE claim_no=@claim_no", closed, CommandType.Text);
+            Assert.Equal(200, Assert.Single(History(closed.Get<string>("@claim_no"))).st_claim);
         }
 
         [Fact]
