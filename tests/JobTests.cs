@@ -214,6 +214,8 @@ namespace SelveVik.Tests
             PhotoViewResult result = Post<PhotoViewResult>("Membership/GetPhotoByMemberNo", new { member_no = "M1" });
             Assert.Equal(0, result.Status.errornumber);
             Assert.Equal(Convert.ToBase64String(Photo), result.file_base64);
+            Assert.Equal("You Are Not Authorize!", Post<PhotoViewResult>("Membership/GetPhotoByMemberNo", new { member_no = "M1" }, "bad").Status.messagestring);
+            Assert.Equal(999, Post<PhotoViewResult>("Membership/GetPhotoByMemberNo", new { member_no = "M3" }).Status.errornumber);
         }
 
         [Fact]
