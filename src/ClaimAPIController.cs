@@ -54,6 +54,15 @@ namespace SelveVik.Controllers
                 _dbparams.Add("@member_no", mdl.member_no);
                 MemberInfoClaimPara _member = await Task.FromResult(_dbNornero.Get<MemberInfoClaimPara>(@" BEGIN " +
                 @" SELECT no_kartu,kd_paket,kd_cus,phone FROM tbl_membership WHERE member_no=@member_no END ", _dbparams, CommandType.Text));
+                if (_member == null)
+                {
+                    AdmissionViewResult _err = new AdmissionViewResult();
+                    StatusPara _errSatus = new StatusPara();
+                    _errSatus.errornumber = 999;
+                    _errSatus.messagestring = "Peserta tidak ditemukan !";
+                    _err.Status = _errSatus;
+                    return _err;
+                }
 
                 _dbparams = new DynamicParameters();
                 _dbparams.Add("@provider_code", mdl.provider_code);
