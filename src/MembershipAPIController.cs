@@ -357,7 +357,6 @@ namespace SelveVik.Controllers
                 _dbparams.Add("@member_no", _member.member_no);
                 string _stringMember = await Task.FromResult(_dbNornero.Get<string>(@"SELECT a.kd_cus+'|'+convert(nvarchar,a.createddate,110)+'|'+b.kd_holding FROM tbl_membership a 
  INNER JOIN tbl_customer b on a.kd_cus=b.kd_cus where member_no=@member_no", _dbparams, commandType: CommandType.Text));
-                MySecurity sc = new MySecurity();
                 FTPClass21 ftp = new FTPClass21();
                 string _tahun = _stringMember.Split('|')[1].Split('-')[2];
                 string _bulan = _stringMember.Split('|')[1].Split('-')[0];
@@ -545,7 +544,6 @@ END
                 _dbparams.Add("@member_no", mdl.member_no);
                 string _stringMember = await Task.FromResult(_dbNornero.Get<string>(@"SELECT a.kd_cus+'|'+convert(nvarchar,a.createddate,110)+'|'+b.kd_holding FROM tbl_membership a 
  INNER JOIN tbl_customer b on a.kd_cus=b.kd_cus where member_no=@member_no", _dbparams, commandType: CommandType.Text));
-                MySecurity sc = new MySecurity();
                 FTPClass21 ftp = new FTPClass21();
                 byte[] file = Convert.FromBase64String(mdl.file_base64);
                 string _tahun = _stringMember.Split('|')[1].Split('-')[2];
@@ -691,7 +689,6 @@ END
  INNER JOIN tbl_customer b on a.kd_cus=b.kd_cus where member_no=@member_no", _dbparams, commandType: CommandType.Text));
 
                 #region Upload_photo
-                MySecurity sc = new MySecurity();
                 FTPClass21 ftp = new FTPClass21();
 
                 string _tahun = _stringMember.Split('|')[1].Split('-')[2];
@@ -896,7 +893,6 @@ END ", _dbparams, commandType: CommandType.Text));
                 _dbparams.Add("@member_no", mdl.member_no);
                 string _stringMember = await Task.FromResult(_dbNornero.Get<string>(@"SELECT a.kd_cus+'|'+convert(nvarchar,a.createddate,110)+'|'+b.kd_holding FROM tbl_membership a 
  INNER JOIN tbl_customer b on a.kd_cus=b.kd_cus where member_no=@member_no", _dbparams, commandType: CommandType.Text));
-                MySecurity sc = new MySecurity();
                 FTPClass21 ftp = new FTPClass21();
                 string _tahun = _stringMember.Split('|')[1].Split('-')[2];
                 string _bulan = _stringMember.Split('|')[1].Split('-')[0];

@@ -1,6 +1,0 @@
-namespace SelveVik.Classes
-{
-    public class MySecurity
-    {
-    }
-}
