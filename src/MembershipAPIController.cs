@@ -12,7 +12,6 @@ using System.Web.Http.Cors;
 using System.Web.Http.Description;
 using SelveVik.MyAttribute;
 using SelveVik.Classes;
-using System.IO;
 
 
 namespace SelveVik.Controllers
@@ -551,7 +550,6 @@ END
                 string _tanggal = _stringMember.Split('|')[1].Split('-')[1];
                 string _kdcus = _stringMember.Split('|')[0];
                 string _kdholding = _stringMember.Split('|')[2];
-                MemoryStream stream = new MemoryStream(file);
 
                 if (!ftp.DoesFtpDirectoryExist("LocalUser/nornero/" + _kdholding))
                 {
