@@ -372,10 +372,10 @@ namespace SelveVik.Controllers
                     _dbparams.Add("@member_no", _member.member_no);
                     _dbparams.Add("@user_no", mdl.p_user_no);
 
-                    int _is_update = await Task.FromResult(_dbNornero.Execute(@" BEGIN 
+                    _dbNornero.Execute(@" BEGIN 
  UPDATE tbl_finger_photo SET photo_register_date=getdate(),moddate=getdate(),modby=@user_no WHERE member_no=@member_no AND 
  photo_register_date is NULL 
- END ", _dbparams, commandType: CommandType.Text));
+ END ", _dbparams, commandType: CommandType.Text);
                     #endregion
                 }
                 else
@@ -453,7 +453,7 @@ namespace SelveVik.Controllers
                 _dbparams.Add("@user_no", mdl.p_user_no);
 
 
-                int _member = await Task.FromResult(_dbNornero.ExecuteQuery(@" BEGIN 
+                _dbNornero.ExecuteQuery(@" BEGIN 
  DECLARE @jml int
  SET @jml=(SELECT COUNT(1) FROM tbl_finger_dtl WHERE member_no=@member_no AND fingerindex=@fingerindex)
  IF(ISNULL(@jml,0)=0)
@@ -482,7 +482,7 @@ BEGIN
   moddate=getdate()
    WHERE member_no=@member_no
 END
- END ", _dbparams, commandType: CommandType.Text));
+ END ", _dbparams, commandType: CommandType.Text);
 
                 InsertFingerResultResult _result = new InsertFingerResultResult();
                 StatusPara _Status = new StatusPara();
@@ -594,21 +594,21 @@ END
                     _dbparams = new DynamicParameters();
                     _dbparams.Add("@member_no", mdl.member_no);
                     _dbparams.Add("@user_no", mdl.p_user_no);
-                    int _member2 = await Task.FromResult(_dbNornero.ExecuteQuery(@" BEGIN 
+                    _dbNornero.ExecuteQuery(@" BEGIN 
  INSERT INTO tbl_finger_photo
  (member_no,photo_register_date,modby,moddate,createddate,createdby)
  SELECT @member_no,getdate(),@user_no,getdate(),getdate(),@user_no
  UPDATE tbl_finger_photo SET photo_register_date=getdate() WHERE member_no=@member_no
- END ", _dbparams, commandType: CommandType.Text));
+ END ", _dbparams, commandType: CommandType.Text);
                 }
                 else
                 {
                     _dbparams = new DynamicParameters();
                     _dbparams.Add("@member_no", mdl.member_no);
                     _dbparams.Add("@user_no", mdl.p_user_no);
-                    int _member2 = await Task.FromResult(_dbNornero.ExecuteQuery(@" BEGIN 
+                    _dbNornero.ExecuteQuery(@" BEGIN 
  UPDATE tbl_finger_photo SET photo_register_date=getdate(),moddate=getdate(),modby=@user_no WHERE member_no=@member_no 
- END ", _dbparams, commandType: CommandType.Text));
+ END ", _dbparams, commandType: CommandType.Text);
                 }
 
                 InsertFingerResultResult _result = new InsertFingerResultResult();
@@ -712,14 +712,14 @@ END
                 _dbparams.Add("@member_no", mdl.member_no ?? "");
                 _dbparams.Add("@user_no", mdl.p_user_no);
 
-                int _member = await Task.FromResult(_dbNornero.ExecuteQuery(@" BEGIN 
+                _dbNornero.ExecuteQuery(@" BEGIN 
   UPDATE tbl_finger_photo
    SET finger_status=1,
    closing_date=getdate(),
   modby=@user_no,
   moddate=getdate()
    WHERE member_no=@member_no
- END ", _dbparams, commandType: CommandType.Text));
+ END ", _dbparams, commandType: CommandType.Text);
 
                 InsertFingerResultResult _result = new InsertFingerResultResult();
                 StatusPara _Status = new StatusPara();
@@ -773,7 +773,7 @@ END
                 _dbparams.Add("@user_no", mdl.p_user_no);
                 _dbparams.Add("@member_no", mdl.member_no == null ? "" : mdl.member_no);
 
-                int _member = await Task.FromResult(_dbNornero.ExecuteQuery(@" BEGIN 
+                _dbNornero.ExecuteQuery(@" BEGIN 
   UPDATE tbl_membership
    SET email=@email,
    no_ktp=@no_ktp,
@@ -781,7 +781,7 @@ END
   modby=@user_no,
   moddate=getdate()
    WHERE member_no=@member_no
-END ", _dbparams, commandType: CommandType.Text));
+END ", _dbparams, commandType: CommandType.Text);
 
                 InsertFingerResultResult _result = new InsertFingerResultResult();
                 StatusPara _Status = new StatusPara();
