@@ -363,8 +363,8 @@ namespace SelveVik.Controllers
                 string _kdcus = _stringMember.Split('|')[0];
                 string _kdholding = _stringMember.Split('|')[2];
 
-                byte[] base64 = ftp.DownloadFile(_member.member_no + ".jpeg", "LocalUser/nornero/" + _kdholding + "/" + _kdcus + "/" + _tahun + "/" + _bulan + "/" + _tanggal);
-                if (base64 != null)
+                byte[] file = ftp.DownloadFile(_member.member_no + ".jpeg", "LocalUser/nornero/" + _kdholding + "/" + _kdcus + "/" + _tahun + "/" + _bulan + "/" + _tanggal);
+                if (file != null)
                 {
                     _member.photo = Convert.ToBase64String(ftp.DownloadFile(_member.member_no + ".jpeg", "LocalUser/nornero/" + _kdholding + "/" + _kdcus + "/" + _tahun + "/" + _bulan + "/" + _tanggal));
                     #region query_update_Status
@@ -897,13 +897,13 @@ END ", _dbparams, commandType: CommandType.Text);
                 string _tanggal = _stringMember.Split('|')[1].Split('-')[1];
                 string _kdcus = _stringMember.Split('|')[0];
                 string _kdholding = _stringMember.Split('|')[2];
-                byte[] base64 = ftp.DownloadFile(mdl.member_no + ".jpeg", "LocalUser/nornero/" + _kdholding + "/" + _kdcus + "/" + _tahun + "/" + _bulan + "/" + _tanggal);
+                byte[] file = ftp.DownloadFile(mdl.member_no + ".jpeg", "LocalUser/nornero/" + _kdholding + "/" + _kdcus + "/" + _tahun + "/" + _bulan + "/" + _tanggal);
                 PhotoViewResult _result = new PhotoViewResult();
                 StatusPara _status = new StatusPara();
                 _status.errornumber = 0;
                 _status.messagestring = "Sukses";
                 _result.Status = _status;
-                _result.file_base64 = Convert.ToBase64String(base64);
+                _result.file_base64 = Convert.ToBase64String(file);
                 return _result;
 
             }
