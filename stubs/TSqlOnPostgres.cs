@@ -215,8 +215,9 @@ namespace Stubs.TSqlOnPostgres
                 {
                     if (reader.FieldCount == 0)
                     {
-                        _values["rowcount"] = Math.Max(reader.RecordsAffected, 0);  // @@ROWCOUNT after INSERT, UPDATE or DELETE
-                        Rows += (int)_values["rowcount"];
+                        int affected = Math.Max(reader.RecordsAffected, 0);
+                        _values["rowcount"] = affected;  // @@ROWCOUNT after INSERT, UPDATE or DELETE
+                        Rows += affected;
                     }
                     else if (Result == null) Result = Load(reader);
                 }
