@@ -6,7 +6,7 @@ bash deploy/services.sh nornero
 dotnet build src -v q -nologo
 run=/tmp/nornero-web
 mkdir -p $run
-pkill -f "fastcgi-mono-server4 /applications=/:" || true
+pkill -f "fastcgi-mono-server4.exe /applications=/:" && sleep 1 || true
 [ -f $run/nginx.pid ] && nginx -p $run -c $run/nginx.conf -s stop 2>/dev/null || true
 nohup fastcgi-mono-server4 /applications=/:$PWD/src /socket=tcp:127.0.0.1:9000 > $run/fastcgi.log 2>&1 &
 cat > $run/nginx.conf <<CONF
